@@ -61,5 +61,25 @@ namespace SmartPipette
             PieceRef piece = PieceRef.From(Service.Selector.GetHovered(reach, Array.Empty<string>(), ignored));
             return Allowed(piece) ? piece : null;
         }
+
+        internal PieceRef[] Scan(HashSet<string> ids)
+        {
+            // The prefab hashes of the ids are looked up again only when the id set changes; an
+            // empty set or a range of zero or below matches nothing.
+            string wanted = string.Join(",", ids.OrderBy(v => v, StringComparer.OrdinalIgnoreCase));
+            if (included == null || key != wanted)
+            {
+                included = Service.Selector.GetAllPrefabs(ids.ToArray());
+                key = wanted;
+            }
+            if (included.Count == 0 || reach <= 0f)
+            {
+                return Array.Empty<PieceRef>();
+            }
+
+            return Service.Selector.GetNearby(ids.ToArray(), components, ignored, Player.m_localPlayer.transform.position,
+                    new Service.Range<float>(0f, reach), null)
+                .Where(v => included.Contains(v.GetZDO().GetPrefab())).Select(PieceRef.From).Where(Allowed).ToArray();
+        }
     }
 }
