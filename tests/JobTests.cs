@@ -10,13 +10,13 @@ public class JobTests
 {
     // Three wood roofs, a thatch corner, a stone wall and pillar, and a pole; the tool is open and
     // aimed at the first roof.
-    static Host Open(out ZNetView roof, string extra = "", int limit = 400)
+    static Host Open(string extra = "", int limit = 400)
     {
         var host = new Host(config => {
             config.Bind("General", "Extra families", "", "").Value = extra;
             config.Bind("General", "Piece limit", 400, "").Value = limit;
         });
-        roof = host.Spawn("wood_roof", 0f, 0f);
+        var roof = host.Spawn("wood_roof", 0f, 0f);
         host.Spawn("wood_roof", 1f, 0f); host.Spawn("wood_roof", 2f, 0f);
         host.Spawn("wood_roof_45", 0f, 2f);
         host.Spawn("stone_wall", 4f, 0f); host.Spawn("stone_pillar", 5f, 0f);
@@ -32,7 +32,7 @@ public class JobTests
     [Fact]
     public void F7OpensAndClosesThePanel()
     {
-        var host = Open(out _);
+        var host = Open();
         Assert.Contains("SMART PIPETTE    /    SOLO", host.Frame());
         Assert.DoesNotContain("SMART PIPETTE", host.Frame(KeyCode.F7));
     }
@@ -40,7 +40,7 @@ public class JobTests
     [Fact]
     public void USamplesTheTypeAndShiftUItsFamily()
     {
-        var host = Open(out _);
+        var host = Open();
         Assert.Contains("3 pcs", host.Frame(KeyCode.U));
         host.Hold.Add(KeyCode.LeftShift);
         string panel = host.Frame(KeyCode.U);
@@ -51,7 +51,7 @@ public class JobTests
     [Fact]
     public void IEditsTheMixWithExtraFamiliesFromConfig()
     {
-        var host = Open(out _, extra: "stone_wall,stone_pillar");
+        var host = Open(extra: "stone_wall,stone_pillar");
         host.Aim(Find("stone_wall"));
         Assert.Contains("MIX\n1 pcs", host.Frame(KeyCode.I));
         host.Hold.Add(KeyCode.LeftControl);
@@ -63,7 +63,7 @@ public class JobTests
     [Fact]
     public void OSwapsAndCtrlOMergesFocusIntoTheMix()
     {
-        var host = Open(out _);
+        var host = Open();
         host.Frame(KeyCode.U);
         host.Aim(Find("stone_wall"));
         host.Frame(KeyCode.I);
@@ -77,7 +77,7 @@ public class JobTests
     [Fact]
     public void HPaintsShiftHErasesCtrlPAddsTheAreaAndPLeaves()
     {
-        var host = Open(out _);
+        var host = Open();
         host.Frame(KeyCode.U);
         host.Aim(Find("woodiron_pole"));
         Assert.Contains("PAINT\n1 pcs", host.Frame(KeyCode.H));
@@ -92,7 +92,7 @@ public class JobTests
     [Fact]
     public void BackslashAsksBeforeReplacingAFilledPreset()
     {
-        var host = Open(out _);
+        var host = Open();
         Assert.Contains("Loaded slot 1 into focus.", host.Frame(KeyCode.RightBracket));
         host.Frame(KeyCode.U);
         Assert.Contains("Press save again to replace slot 1.", host.Frame(KeyCode.Backslash));
@@ -104,7 +104,7 @@ public class JobTests
     [Fact]
     public void BackspaceClearsAndShiftBackspaceClearsHammerMarks()
     {
-        var host = Open(out _);
+        var host = Open();
         host.Frame(KeyCode.U);
         Assert.Contains("Cleared solo.", host.Frame(KeyCode.Backspace));
         HammerMark.MarkedPieces.Add(Find("stone_wall").GetComponent<WearNTear>());
@@ -117,7 +117,7 @@ public class JobTests
     [Fact]
     public void ClickCopiesTheShownPieces()
     {
-        var host = Open(out _);
+        var host = Open();
         host.Frame(KeyCode.U);
         host.Click();
         Assert.Contains("Copied 3 pieces.", host.Frame());
@@ -130,7 +130,7 @@ public class JobTests
     [Fact]
     public void AltClickReviewsAndYPicksUpOnce()
     {
-        var host = Open(out _);
+        var host = Open();
         host.Frame(KeyCode.U);
         host.Click(alt: true);
         Assert.Contains("REVIEW PICKUP", host.Frame());
@@ -144,7 +144,7 @@ public class JobTests
     [Fact]
     public void PickupReviewEndsOnBackspaceTimeoutOrUnreleasedConfirm()
     {
-        var host = Open(out _);
+        var host = Open();
         host.Frame(KeyCode.U);
         host.Click(alt: true); host.Frame();
         Assert.Contains("Pickup cancelled. Originals untouched.", host.Frame(KeyCode.Backspace));
@@ -161,7 +161,7 @@ public class JobTests
     [Fact]
     public void PieceLimitFromConfigRefusesALargerCopy()
     {
-        var host = Open(out _, limit: 2);
+        var host = Open(limit: 2);
         host.Frame(KeyCode.U);
         host.Click();
         Assert.Contains("Too many pieces.", host.Frame());
