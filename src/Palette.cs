@@ -50,7 +50,7 @@ namespace SmartPipette
             // Returns the first family containing the id ignoring case, so "WOOD_ROOF_45" yields
             // the whole Thatch array; an unknown id yields a one-element array holding just that
             // id.
-            return Families.FirstOrDefault((string[] f) => f.Contains(id, Match)) ?? new[] { id };
+            return Families.FirstOrDefault(f => f.Contains(id, Match)) ?? new[] { id };
         }
 
         internal void Sample(string id, bool group)
