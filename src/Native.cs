@@ -49,10 +49,10 @@ namespace SmartPipette
 
             // A fresh Scanner rereads range and ignored ids, so settings changed since the
             // selection was made apply here.
-            Scanner now = new Scanner();
+            Scanner fresh = new Scanner();
             foreach (PieceRef piece in pieces)
             {
-                if (!now.Allowed(piece) || !PrivateArea.CheckAccess(piece.Position, 0f, false, false))
+                if (!fresh.Allowed(piece) || !PrivateArea.CheckAccess(piece.Position, 0f, false, false))
                 {
                     throw new InvalidOperationException("Selection changed, out of reach or warded. Try again.");
                 }
@@ -109,7 +109,7 @@ namespace SmartPipette
 
                 // Every wanted piece outside the anchor's own result is supplied as a mark, so the
                 // anchor result plus the marks should equal the wanted set.
-                HashSet<WearNTear> withAnchor = new HashSet<WearNTear>(pieces.Where(p => !baseSet.Contains(p.View)).Select(p => p.Wear));
+                HashSet<WearNTear> marks = new HashSet<WearNTear>(pieces.Where(p => !baseSet.Contains(p.View)).Select(p => p.Wear));
                 // The current marks are saved and restored around the command so the player's
                 // marks are left as they were; the count check repeats Check's rule in case marks
                 // appeared since then.
@@ -121,7 +121,7 @@ namespace SmartPipette
 
                 try
                 {
-                    HammerMark.MarkedPieces = withAnchor;
+                    HammerMark.MarkedPieces = marks;
                     if (!Protocol.Exact(wanted, baseSet, HammerMark.GetMarkedAsViews()))
                     {
                         throw new InvalidOperationException("Preview mismatch. Select again.");
